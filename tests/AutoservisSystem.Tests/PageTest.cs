@@ -1,0 +1,53 @@
+using System;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Threading;
+using System.Threading.Tasks;
+using Bunit;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace AutoservisSystem.Tests
+{
+    /// <summary>
+    /// Renders the pages with their HttpClient and NavigationManager pointed at the real server, so
+    /// their API calls and hub connections are the program's own; the browser's confirm says yes.
+    /// </summary>
+    [Collection("server")]
+    public abstract class PageTest : BunitContext
+    {
+        protected readonly ServerFixture Server;
+        protected readonly NavigationManager Navigation;
+
+        protected PageTest(ServerFixture server)
+        {
+            Server = server;
+            Navigation = new ServerNavigationManager(server.BaseAddress.ToString());
+            Services.AddSingleton(new HttpClient { BaseAddress = server.BaseAddress });
+            Services.AddSingleton(Navigation);
+            JSInterop.Mode = JSRuntimeMode.Loose;
+            JSInterop.Setup<bool>("confirm", _ => true).SetResult(true);
+        }
+
+        protected Task<T> Get<T>(string path) => Server.Api.GetFromJsonAsync<T>(path);
+
+        protected async Task<T> Post<T>(string path, T item)
+        {
+            var response = await Server.Api.PostAsJsonAsync(path, item);
+            response.EnsureSuccessStatusCode();
+            return await response.Content.ReadFromJsonAsync<T>();
+        }
+
+        /// <summary>Waits until the page has navigated to a route ending in that path.</summary>
+        protected void WaitForNavigation(string path) =>
+            Assert.True(SpinWait.SpinUntil(() => Navigation.Uri.EndsWith(path), TimeSpan.FromSeconds(10)), Navigation.Uri);
+
+        private sealed class ServerNavigationManager : NavigationManager
+        {
+            public ServerNavigationManager(string baseUri) => Initialize(baseUri, baseUri);
+
+            protected override void NavigateToCore(string uri, NavigationOptions options) => Uri = ToAbsoluteUri(uri).ToString();
+        }
+    }
+}
