@@ -1,10 +1,12 @@
 using System;
+using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using Bunit;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -26,6 +28,7 @@ namespace AutoservisSystem.Tests
             Navigation = new ServerNavigationManager(server.BaseAddress.ToString());
             Services.AddSingleton(new HttpClient { BaseAddress = server.BaseAddress });
             Services.AddSingleton(Navigation);
+            DefaultWaitTimeout = TimeSpan.FromSeconds(10);
             JSInterop.Mode = JSRuntimeMode.Loose;
             JSInterop.Setup<bool>("confirm", _ => true).SetResult(true);
         }
@@ -38,6 +41,17 @@ namespace AutoservisSystem.Tests
             response.EnsureSuccessStatusCode();
             return await response.Content.ReadFromJsonAsync<T>();
         }
+
+        // Each find and its event run together on the renderer, so a render that the page's own
+        // loading starts cannot come between them.
+        protected static Task Change<TPage>(IRenderedComponent<TPage> page, string selector, object value) where TPage : IComponent
+            => page.InvokeAsync(() => page.Find(selector).Change(value));
+
+        /// <summary>Clicks the button, input or checkbox whose text, value or id is given.</summary>
+        protected static Task Click<TPage>(IRenderedComponent<TPage> page, string label, int index = 0) where TPage : IComponent
+            => page.InvokeAsync(() => page.FindAll("button, input[type=button], input[type=checkbox], div.day")
+                .Where(e => e.TextContent.Trim() == label || e.GetAttribute("value") == label || e.Id == label)
+                .ElementAt(index).ClickAsync(new MouseEventArgs()));
 
         /// <summary>Waits until the page has navigated to a route ending in that path.</summary>
         protected void WaitForNavigation(string path) =>

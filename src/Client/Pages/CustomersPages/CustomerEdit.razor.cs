@@ -29,6 +29,7 @@ namespace AutoservisSystem.Client.Pages.CustomersPages
             // The customer is loaded before the hub starts, so a failed hub start still leaves the
             // form filled.
             customer = await Http.GetJsonAsync<Customer>("api/Customers/" + id);
+            CheckForeign();
             hubConnection = new HubConnectionBuilder().WithUrl(NavigationManager.ToAbsoluteUri("/CustomerHub"))
                 .Build();
             await hubConnection.StartAsync();
