@@ -283,7 +283,7 @@ namespace AutoservisSystem.Client.Pages.CarPages
             catch { }
             try
             {
-                if (RemoveAccents(car.Brand).Contains(RemoveAccents(findCar.ToUpper())))
+                if (RemoveAccents(car.Brand.ToUpper()).Contains(RemoveAccents(findCar.ToUpper())))
                 {
                     return true;
                 }
@@ -291,7 +291,7 @@ namespace AutoservisSystem.Client.Pages.CarPages
             catch { }
             try
             {
-                if (RemoveAccents(car.ModelType).Contains(RemoveAccents(findCar.ToUpper())))
+                if (RemoveAccents(car.ModelType.ToUpper()).Contains(RemoveAccents(findCar.ToUpper())))
                 {
                     return true;
                 }
