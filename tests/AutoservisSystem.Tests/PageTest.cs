@@ -44,14 +44,22 @@ namespace AutoservisSystem.Tests
 
         // Each find and its event run together on the renderer, so a render that the page's own
         // loading starts cannot come between them.
-        protected static Task Change<TPage>(IRenderedComponent<TPage> page, string selector, object value) where TPage : IComponent
-            => page.InvokeAsync(() => page.Find(selector).Change(value));
+        // A negative index counts from the last match.
+        protected static Task Change<TPage>(IRenderedComponent<TPage> page, string selector, object value, int index = 0) where TPage : IComponent
+            => page.InvokeAsync(() =>
+            {
+                var found = page.FindAll(selector);
+                found[index < 0 ? found.Count + index : index].Change(value);
+            });
 
         /// <summary>Clicks the button, input or checkbox whose text, value or id is given.</summary>
         protected static Task Click<TPage>(IRenderedComponent<TPage> page, string label, int index = 0) where TPage : IComponent
-            => page.InvokeAsync(() => page.FindAll("button, input[type=button], input[type=checkbox], div.day")
+            => page.InvokeAsync(() => page.FindAll("button, input[type=button], input[type=checkbox]")
                 .Where(e => e.TextContent.Trim() == label || e.GetAttribute("value") == label || e.Id == label)
                 .ElementAt(index).ClickAsync(new MouseEventArgs()));
+
+        protected static Task ClickElement<TPage>(IRenderedComponent<TPage> page, string selector, int index = 0) where TPage : IComponent
+            => page.InvokeAsync(() => page.FindAll(selector)[index].ClickAsync(new MouseEventArgs()));
 
         /// <summary>Waits until the page has navigated to a route ending in that path.</summary>
         protected void WaitForNavigation(string path) =>
