@@ -15,19 +15,6 @@ namespace AutoservisSystem.Tests
     {
         public OrderTests(ServerFixture server) : base(server) { }
 
-        private async Task<(Customer Owner, Car Car)> StoreOwnerWithCar(string surname, string plate, bool van = false)
-        {
-            var owner = await Post("api/Customers", new Customer { Name = "Ján", Surname = surname, MobileNumber = "0905 222 333" });
-            var car = await Post("api/Cars", new Car { CustomerId = owner.CustomerId, CarEvidenceNumber = plate, Brand = "Opel", ModelType = "Astra", Van = van });
-            return (owner, car);
-        }
-
-        private Task<Order> StoreOrder(Customer owner, Car car, params string[] tasks) => Post("api/Orders", new Order
-        {
-            CustomerId = owner.CustomerId, EmployeeId = 1, CarEvidenceNumber = car.CarEvidenceNumber, ReceivedDate = DateTime.Today,
-            Kilometres = 80000, Tasks = tasks.Select(t => new WorkTask { Description = t }).ToList()
-        });
-
         private async Task<Part> StorePartLine(Order order, string name, double price, int pieces)
         {
             await Post("api/Parts", new Part { Name = name, PartNumber = 4711, Price = price, Brand = "Bosch", Supplier = "AD",
@@ -285,20 +272,6 @@ namespace AutoservisSystem.Tests
 
             var stored = await Get<Order>("api/Orders/" + order.OrderId);
             Assert.Equal((owner.CustomerId, 80000), (stored.CustomerId, stored.Kilometres));
-        }
-
-        // Each task is marked on a freshly opened dashboard: the page's reload on the hub message
-        // cannot render under bUnit, where hub callbacks come off the renderer's thread.
-        private async Task MarkTaskOnDashboard(string plate, int task)
-        {
-            var page = Render<DashBoard>();
-            page.WaitForAssertion(() => Assert.Contains(plate, page.Markup));
-            var row = page.FindAll("tbody tr").ToList().FindIndex(r => r.TextContent.Contains(plate));
-            await ClickElement(page, "tbody tr:nth-child(" + (row + 1) + ") button");
-            // The panel has loaded its own task list once it rendered for its load and its start.
-            page.WaitForAssertion(() => Assert.True(page.FindComponent<OrderMoreInfoes>().RenderCount >= 3));
-            await ClickElement(page, "div.panel:not(.collapse) button", task);
-            await Task.Delay(300);
         }
 
         [Fact]

@@ -4,6 +4,9 @@ using System.Net.Http;
 using System.Net.Http.Json;
 using System.Threading;
 using System.Threading.Tasks;
+using AutoservisSystem.Client.Pages.DashBoardPages;
+using AutoservisSystem.Client.Pages.OrderPages;
+using AutoservisSystem.Shared.Models;
 using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
@@ -40,6 +43,33 @@ namespace AutoservisSystem.Tests
             var response = await Server.Api.PostAsJsonAsync(path, item);
             response.EnsureSuccessStatusCode();
             return await response.Content.ReadFromJsonAsync<T>();
+        }
+
+        protected async Task<(Customer Owner, Car Car)> StoreOwnerWithCar(string surname, string plate, bool van = false)
+        {
+            var owner = await Post("api/Customers", new Customer { Name = "Ján", Surname = surname, MobileNumber = "0905 222 333" });
+            var car = await Post("api/Cars", new Car { CustomerId = owner.CustomerId, CarEvidenceNumber = plate, Brand = "Opel", ModelType = "Astra", Van = van });
+            return (owner, car);
+        }
+
+        protected Task<Order> StoreOrder(Customer owner, Car car, params string[] tasks) => Post("api/Orders", new Order
+        {
+            CustomerId = owner.CustomerId, EmployeeId = 1, CarEvidenceNumber = car.CarEvidenceNumber, ReceivedDate = DateTime.Today,
+            Kilometres = 80000, Tasks = tasks.Select(t => new WorkTask { Description = t }).ToList()
+        });
+
+        // Each task is marked on a freshly opened dashboard: the page's reload on the hub message
+        // cannot render under bUnit, where hub callbacks come off the renderer's thread.
+        protected async Task MarkTaskOnDashboard(string plate, int task)
+        {
+            var page = Render<DashBoard>();
+            page.WaitForAssertion(() => Assert.Contains(plate, page.Markup));
+            var row = page.FindAll("tbody tr").ToList().FindIndex(r => r.TextContent.Contains(plate));
+            await ClickElement(page, "tbody tr:nth-child(" + (row + 1) + ") button");
+            // The panel has loaded its own task list once it rendered for its load and its start.
+            page.WaitForAssertion(() => Assert.True(page.FindComponent<OrderMoreInfoes>().RenderCount >= 3));
+            await ClickElement(page, "div.panel:not(.collapse) button", task);
+            await Task.Delay(300);
         }
 
         // Each find and its event run together on the renderer, so a render that the page's own
