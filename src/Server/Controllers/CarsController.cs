@@ -9,15 +9,9 @@ using Microsoft.EntityFrameworkCore;
 namespace AutoservisSystem.Server.Controllers
 {
     [Route("api/[controller]")]
-    [ApiController]
-    public class CarsController : ControllerBase
+    public class CarsController : StoreController<Car>
     {
-        private readonly AutoservisContext _context;
-
-        public CarsController(AutoservisContext context)
-        {
-            _context = context;
-        }
+        public CarsController(AutoservisContext context) : base(context) { }
 
         [HttpGet]
         public Task<List<Car>> GetCars() => _context.Cars.ToListAsync();
@@ -35,16 +29,5 @@ namespace AutoservisSystem.Server.Controllers
         [HttpGet("last")]
         public async Task<ActionResult<Car>> GetLastCar()
             => await _context.Cars.OrderByDescending(c => c.CarId).FirstOrDefaultAsync() is Car car ? car : NotFound();
-
-        [HttpPost]
-        public Task<Car> PostCar(Car car) => _context.Store(car);
-
-        [HttpPut("{id:int}")]
-        public async Task<IActionResult> PutCar(int id, Car car)
-            => await _context.StoreOwnFields(id, car) ? NoContent() : NotFound();
-
-        [HttpDelete("{id:int}")]
-        public async Task<IActionResult> DeleteCar(int id)
-            => await _context.Delete<Car>(id) ? NoContent() : NotFound();
     }
 }

@@ -9,15 +9,9 @@ using Microsoft.EntityFrameworkCore;
 namespace AutoservisSystem.Server.Controllers
 {
     [Route("api/[controller]")]
-    [ApiController]
-    public class CustomersController : ControllerBase
+    public class CustomersController : StoreController<Customer>
     {
-        private readonly AutoservisContext _context;
-
-        public CustomersController(AutoservisContext context)
-        {
-            _context = context;
-        }
+        public CustomersController(AutoservisContext context) : base(context) { }
 
         private IQueryable<Customer> WithLists() => _context.Customers
             .Include(c => c.Cars)
@@ -38,31 +32,15 @@ namespace AutoservisSystem.Server.Controllers
         public async Task<List<Customer>> GetCustomers() => await WithEvents(await WithLists().ToListAsync());
 
         [HttpGet("{id:int}")]
-        public async Task<ActionResult<Customer>> GetCustomer(int id)
-        {
-            var customers = await WithEvents(await WithLists().Where(c => c.CustomerId == id).ToListAsync());
-            return customers.Count == 0 ? NotFound() : customers[0];
-        }
+        public Task<ActionResult<Customer>> GetCustomer(int id) => First(WithLists().Where(c => c.CustomerId == id));
 
         [HttpGet("last")]
-        public async Task<ActionResult<Customer>> GetLastCustomer()
+        public Task<ActionResult<Customer>> GetLastCustomer() => First(WithLists().OrderByDescending(c => c.CustomerId));
+
+        private async Task<ActionResult<Customer>> First(IQueryable<Customer> customers)
         {
-            var customers = await WithEvents(await WithLists().OrderByDescending(c => c.CustomerId).Take(1).ToListAsync());
-            return customers.Count == 0 ? NotFound() : customers[0];
+            var found = await WithEvents(await customers.Take(1).ToListAsync());
+            return found.Count == 0 ? NotFound() : found[0];
         }
-
-        [HttpPost]
-        public Task<Customer> PostCustomer(Customer customer) => _context.Store(customer);
-
-        // CarAdd, CarEdit and OrderEdit send the owner with a new car or order in its lists and
-        // store that car or order by a call of its own, so only the customer's fields are taken.
-        [HttpPut("{id:int}")]
-        public async Task<IActionResult> PutCustomer(int id, Customer customer)
-            => await _context.StoreOwnFields(id, customer) ? NoContent() : NotFound();
-
-        // The customer's cars and orders go with it.
-        [HttpDelete("{id:int}")]
-        public async Task<IActionResult> DeleteCustomer(int id)
-            => await _context.Delete<Customer>(id) ? NoContent() : NotFound();
     }
 }

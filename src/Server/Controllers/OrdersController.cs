@@ -9,15 +9,9 @@ using Microsoft.EntityFrameworkCore;
 namespace AutoservisSystem.Server.Controllers
 {
     [Route("api/[controller]")]
-    [ApiController]
-    public class OrdersController : ControllerBase
+    public class OrdersController : StoreController<Order>
     {
-        private readonly AutoservisContext _context;
-
-        public OrdersController(AutoservisContext context)
-        {
-            _context = context;
-        }
+        public OrdersController(AutoservisContext context) : base(context) { }
 
         // The pages take the first task as the order's main task, so tasks keep their order.
         private IQueryable<Order> WithTasks() => _context.Orders.Include(o => o.Tasks.OrderBy(t => t.TaskId));
@@ -32,19 +26,5 @@ namespace AutoservisSystem.Server.Controllers
 
         [HttpGet("notDone")]
         public Task<List<Order>> GetOrdersNotDone() => WithTasks().Where(o => !o.Done).ToListAsync();
-
-        // The order comes with its tasks and is stored with them.
-        [HttpPost]
-        public Task<Order> PostOrder(Order order) => _context.Store(order);
-
-        // OrderEdit stores each task by a call of its own, so only the order's fields are taken.
-        [HttpPut("{id:int}")]
-        public async Task<IActionResult> PutOrder(int id, Order order)
-            => await _context.StoreOwnFields(id, order) ? NoContent() : NotFound();
-
-        // Its tasks and part lines go with it.
-        [HttpDelete("{id:int}")]
-        public async Task<IActionResult> DeleteOrder(int id)
-            => await _context.Delete<Order>(id) ? NoContent() : NotFound();
     }
 }
