@@ -264,12 +264,13 @@ namespace AutoservisSystem.Tests
 
             await Change(page, "input[form=Kilometres]", "0");
             await Click(page, "Uložiť");
-            Assert.Contains("*Zadajte kilometre", page.Markup);
+            Assert.Equal(80000, (await Get<Order>("api/Orders/" + order.OrderId)).Kilometres);
 
             await Change(page, "input[form=Kilometres]", "90000");
             await Change(page, "select", other.CustomerId.ToString());
             await Click(page, "Uložiť");
 
+            Assert.Contains("*Vyberte auto", page.Markup);
             var stored = await Get<Order>("api/Orders/" + order.OrderId);
             Assert.Equal((owner.CustomerId, 80000), (stored.CustomerId, stored.Kilometres));
         }
