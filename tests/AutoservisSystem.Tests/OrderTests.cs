@@ -99,10 +99,10 @@ namespace AutoservisSystem.Tests
         }
 
         [Fact]
-        public async Task SavingWithNoOwnerOrNoKilometresStoresNothing()
+        public async Task SavingWithNoOwnerKilometresOrTaskOrARefusedNewCarStoresNothing()
         {
             var (owner, car) = await StoreOwnerWithCar("Bezkilometrový", "BB400AD");
-            var before = (await Get<Order[]>("api/Orders")).Length;
+            var before = ((await Get<Order[]>("api/Orders")).Length, (await Get<Car[]>("api/Cars")).Length);
             var page = await RenderOrderAdd();
 
             await Click(page, "Uložiť");
@@ -113,8 +113,50 @@ namespace AutoservisSystem.Tests
             await Change(page, "select", car.CarId.ToString(), 1);
             await Change(page, "input[form=Description]", "Brzdy", -1);
             await Click(page, "Uložiť");
+            await Change(page, "input[form=Description]", "", -1);
+            await Change(page, "input[form=Kilometres]", "9000");
+            await Click(page, "Uložiť");
 
-            Assert.Equal(before, (await Get<Order[]>("api/Orders")).Length);
+            await Click(page, "Nové auto");
+            await Change(page, "input[form=CarEvidenceNumber]", "12ABC");
+            await Change(page, "input[form=Description]", "Brzdy", -1);
+            await Click(page, "Uložiť");
+
+            WaitForNavigation("orderAdd");
+            Assert.Equal(before, ((await Get<Order[]>("api/Orders")).Length, (await Get<Car[]>("api/Cars")).Length));
+        }
+
+        [Fact]
+        public async Task ANewCustomerOrCarThatTheOrderOrItsFormRefusesIsStoredOnceCorrected()
+        {
+            var before = (await Get<Customer[]>("api/Customers")).Length;
+            var page = await RenderOrderAdd();
+            await Click(page, "Nový zákazník");
+            await Change(page, "input[form=Surname]", "opravený");
+            await Change(page, "input[form=MobileNumber]", "0915 666 777");
+            await Change(page, "input[form=CarEvidenceNumber]", "bb310ad");
+            await Change(page, "input[form=Brand]", "Dacia");
+            await Change(page, "input[form=ModelType]", "Duster");
+            await AddTasksAndKilometres(page, "0", "Prvý servis", "");
+            await Click(page, "Uložiť");
+            Assert.Equal(before, (await Get<Customer[]>("api/Customers")).Length);
+
+            await Change(page, "input[form=MobileNumber]", "0815 666 777");
+            await Change(page, "input[form=Kilometres]", "5000");
+            await Click(page, "Uložiť");
+            Assert.Equal(before, (await Get<Customer[]>("api/Customers")).Length);
+
+            await Change(page, "input[form=MobileNumber]", "0915 666 777");
+            await Change(page, "input[form=CarEvidenceNumber]", "1BB");
+            await Click(page, "Uložiť");
+            await Change(page, "input[form=CarEvidenceNumber]", "bb310ad");
+            await Click(page, "Uložiť");
+
+            WaitForNavigation("orderInfoes");
+            var stored = await Get<Customer>("api/Customers/last");
+            Assert.Equal(before + 1, (await Get<Customer[]>("api/Customers")).Length);
+            Assert.Equal("BB310AD", Assert.Single(stored.Cars).CarEvidenceNumber);
+            Assert.Equal("BB310AD", Assert.Single(stored.Orders).CarEvidenceNumber);
         }
 
         [Fact]
@@ -139,7 +181,8 @@ namespace AutoservisSystem.Tests
             Assert.Contains("301 €", page.FindAll("div.panel")[1].TextContent);
 
             await Click(page, "Tlačiť");
-            Assert.Equal($"/OrderPrint/{order.OrderId}/{owner.CustomerId}", JSInterop.VerifyInvoke("open").Arguments[0]);
+            var open = JSInterop.VerifyInvoke("open");
+            Assert.Equal(($"/OrderPrint/{order.OrderId}/{owner.CustomerId}", true), (open.Arguments[0], open.IsVoidResultInvocation));
 
             await Click(page, "Odstrániť");
             Assert.DoesNotContain(await Get<Order[]>("api/Orders"), o => o.OrderId == order.OrderId);

@@ -419,7 +419,8 @@ namespace AutoservisSystem.Client.Pages.CarPages
             hubConnection.DisposeAsync();
         }
         #endregion
-        public async Task CreateCar(Customer tmpCustomer = null)
+        // Returns whether the car was stored; order entry goes on only then.
+        public async Task<bool> CreateCar(Customer tmpCustomer = null)
         {
             // The plate check runs on every save attempt and is stored in a field, so a failed
             // check stays visible after the re-render.
@@ -488,16 +489,22 @@ namespace AutoservisSystem.Client.Pages.CarPages
                 {
                     NavigationManager.NavigateTo("orderAdd");
                 }
+                return true;
             }
             else
             {
-                // A failed validation still sends the hub message and then navigates back to this
-                // same route. The messages under the fields come from the flags set above.
+                // A failed validation still sends the hub message. The stand-alone page then
+                // navigates back to its own route, and order entry stays open. The messages under
+                // the fields come from the flags set above.
                 if (IsConnected)
                 {
                     await SendMessage();
                 }
-                NavigationManager.NavigateTo("carAdd");
+                if (!NewCar)
+                {
+                    NavigationManager.NavigateTo("carAdd");
+                }
+                return false;
             }
         }
         private void Cancel()

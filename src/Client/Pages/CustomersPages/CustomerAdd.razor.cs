@@ -200,7 +200,8 @@ namespace AutoservisSystem.Client.Pages.CustomersPages
             hubConnection.DisposeAsync();
         }
 
-        public async Task CreateCustomer()
+        // Returns whether the customer was stored; order entry goes on only then.
+        public async Task<bool> CreateCustomer()
         {
             isValidEmail = IsEmailValid(customer.Email);
             isValidPhoneNumber = foreign ? isDigit(customer.MobileNumber) : isPhoneNumber(customer.MobileNumber);
@@ -232,6 +233,8 @@ namespace AutoservisSystem.Client.Pages.CustomersPages
 
                 if (NewCustomer == true)
                     NavigationManager.NavigateTo("orderAdd");
+
+                return true;
             }
             else
             {
@@ -243,6 +246,8 @@ namespace AutoservisSystem.Client.Pages.CustomersPages
                     NavigationManager.NavigateTo("customerAdd");
                 else
                     NavigationManager.NavigateTo("orderAdd");
+
+                return false;
             }
         }
 

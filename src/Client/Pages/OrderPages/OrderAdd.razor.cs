@@ -114,6 +114,10 @@ namespace AutoservisSystem.Client.Pages.OrderPages
         {
             Car customerCar = null;
 
+            // A mileage of 0 counts as not entered, and an order needs a task in the list or in
+            // the task input. Either blocks the save before any customer or car is stored.
+            bool orderValid = order.Kilometres != 0 && (tasks.Count != 0 || taskDescription != null && taskDescription != string.Empty);
+
             if (!newCustomer)
             {
                 // Refreshes orderOwner from the selected id. With customerId 0 it becomes null,
@@ -122,10 +126,10 @@ namespace AutoservisSystem.Client.Pages.OrderPages
 
                 if (newCar)
                 {
-                    await addingCar.CreateCar(orderOwner);
                     // The car just created by CarAdd is fetched back through "api/Cars/last" to
-                    // get its stored id and evidence number.
-                    customerCar = await Http.GetFromJsonAsync<Car>("api/Cars/last");
+                    // get its stored id and evidence number. A car that CarAdd refused is not.
+                    if (orderValid && await addingCar.CreateCar(orderOwner))
+                        customerCar = await Http.GetFromJsonAsync<Car>("api/Cars/last");
                     notCarSelected = false;
                 }
                 else if (orderOwner != null)
@@ -145,22 +149,27 @@ namespace AutoservisSystem.Client.Pages.OrderPages
                     }
                 }
             }
-            else
+            else if (orderValid && await addingCustomer.CreateCustomer())
             {
-                await addingCustomer.CreateCustomer();
                 // The customer just created is read back the same way, so that its id can be given
                 // to the new car.
                 var tmpCustomer = await Http.GetFromJsonAsync<Customer>("api/Customers/last");
 
                 orderOwner = tmpCustomer;
 
-                await addingCar.CreateCar(orderOwner);
-                customerCar = await Http.GetFromJsonAsync<Car>("api/Cars/last");
+                if (await addingCar.CreateCar(orderOwner))
+                    customerCar = await Http.GetFromJsonAsync<Car>("api/Cars/last");
+                else
+                {
+                    // The customer is stored now, so the next save picks it instead of storing a
+                    // copy; the car form stays as it was.
+                    newCustomer = false;
+                    customerId = orderOwner.CustomerId;
+                }
                 notCarSelected = false;
             }
 
-            // A mileage of 0 counts as not entered and blocks the save.
-            if (orderOwner != null && customerCar != null && !notCarSelected && order.Kilometres != 0)
+            if (orderOwner != null && customerCar != null && !notCarSelected && orderValid)
             {
                 order.CustomerId = orderOwner.CustomerId;
                 order.ReceivedDate = DateTime.Today;

@@ -806,14 +806,14 @@ namespace AutoservisSystem.Client.Pages.OrderPages
         /// <param name="description">Description of the done task</param>
         public async Task EventsUpgrade(int years, Car actualCar, string description)
         {
-            // The task text is reduced to the kind of check. The existing reminder is then found
-            // by that keyword, and the description is rebuilt from the keyword, the evidence
-            // number, the surname and the phone number.
-            if (description.ToUpper().Contains("STK"))
+            // The task text is reduced to the kind of check that years names. The existing
+            // reminder is then found by that keyword, and the description is rebuilt from the
+            // keyword, the evidence number, the surname and the phone number.
+            if (years == 2)
             {
                 description = "STK";
             }
-            if (description.ToUpper().Contains("PREHLIADKA"))
+            if (years == 1)
             {
                 description = "Prehliadka";
             }

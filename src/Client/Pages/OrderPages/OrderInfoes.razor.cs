@@ -97,7 +97,7 @@ namespace AutoservisSystem.Client.Pages.OrderPages
 
         public async Task PrintOrder(Order order)
         {
-            await IJS.InvokeAsync<object>("open", $"/OrderPrint/{order.OrderId.ToString()}/{order.CustomerId.ToString()}", "_blank");
+            await IJS.InvokeVoidAsync("open", $"/OrderPrint/{order.OrderId.ToString()}/{order.CustomerId.ToString()}", "_blank");
         }
 
         /// <summary>

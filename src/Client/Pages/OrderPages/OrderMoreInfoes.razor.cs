@@ -188,7 +188,7 @@ namespace AutoservisSystem.Client.Pages.OrderPages
 
                     // The last path segment is 2, matching the two-year interval set below; a
                     // returned event with id 0 means none exists yet.
-                    CalendarEvent calendarEvent = await Http.GetFromJsonAsync<CalendarEvent>("api/CalendarEvents/" + Car.CarId + "/" + Order.CustomerId + "/" + task.Description + "/" + 2);
+                    CalendarEvent calendarEvent = await Http.GetFromJsonAsync<CalendarEvent>("api/CalendarEvents/" + Car.CarId + "/" + Order.CustomerId + "/STK/" + 2);
 
                     // Example: finished on 2024-03-10 gives a reminder on 2026-03-10.
                     calendarEvent.DateFrom = DateTime.Today.AddYears(2);
@@ -216,8 +216,8 @@ namespace AutoservisSystem.Client.Pages.OrderPages
                     Car.LastOilChange = DateTime.Today;
 
                     // The last path segment is 1, matching the one-year interval set below.
-                    CalendarEvent calendarEvent = await Http.GetFromJsonAsync<CalendarEvent>("api/CalendarEvents/" + Car.CarId + "/" + Order.CustomerId + "/" + task.Description
-                        + "/" + 1);
+                    CalendarEvent calendarEvent = await Http.GetFromJsonAsync<CalendarEvent>("api/CalendarEvents/" + Car.CarId + "/" + Order.CustomerId + "/Prehliadka/"
+                        + 1);
 
                     calendarEvent.DateFrom = DateTime.Today.AddYears(1);
                     calendarEvent.Description = "Prehliadka " + Car.CarEvidenceNumber + " " + customer.Surname + " " + customer.MobileNumber;
