@@ -8,7 +8,7 @@ namespace AutoservisSystem.Shared.Models
         public int CalendarDayId { get; set; }
         public int CustomerId { get; set; }
         public int CarId { get; set; }
-        public string Description { get; set; }
+        public string Description { get; set; } = string.Empty;
         public DateTime DateFrom { get; set; }
         public DateTime DateTo { get; set; }
         public bool Holiday { get; set; }

@@ -80,6 +80,8 @@ namespace AutoservisSystem.Client.Pages.CalendarPages
             {
                 builder.OpenElement(15, "option");
                 builder.AddAttribute(16, "value", 2021 + c);
+                if (year == 2021 + c)
+                    builder.AddAttribute(58, "selected");
                 builder.AddContent(17, 2021 + c);
                 builder.CloseElement();
             }
