@@ -129,6 +129,7 @@ namespace AutoservisSystem.Tests
         [Fact]
         public async Task ANewCustomerOrCarThatTheOrderOrItsFormRefusesIsStoredOnceCorrected()
         {
+            await StoreOwnerWithCar("Predošlý", "BB309AC");
             var before = (await Get<Customer[]>("api/Customers")).Length;
             var page = await RenderOrderAdd();
             await Click(page, "Nový zákazník");
@@ -145,6 +146,7 @@ namespace AutoservisSystem.Tests
             await Change(page, "input[form=Kilometres]", "5000");
             await Click(page, "Uložiť");
             Assert.Equal(before, (await Get<Customer[]>("api/Customers")).Length);
+            Assert.Contains("*Zadajte správne tel. číslo", page.Markup);
 
             await Change(page, "input[form=MobileNumber]", "0915 666 777");
             await Change(page, "input[form=CarEvidenceNumber]", "1BB");

@@ -247,6 +247,9 @@ namespace AutoservisSystem.Client.Pages.CustomersPages
                 else
                     NavigationManager.NavigateTo("orderAdd");
 
+                // Embedded, the form is not re-rendered by order entry, so it draws its message
+                // itself.
+                StateHasChanged();
                 return false;
             }
         }
