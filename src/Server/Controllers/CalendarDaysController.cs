@@ -34,10 +34,6 @@ namespace AutoservisSystem.Server.Controllers
         public Task<CalendarDay> GetSpecificDay(int years) => _context.DayOf(DateTime.Today.AddYears(years));
 
         [HttpPost]
-        public async Task<CalendarDay> PostCalendarDay(CalendarDay calendarDay)
-        {
-            var stored = await _context.CalendarDays.FirstOrDefaultAsync(d => d.Date == calendarDay.Date.Date);
-            return stored ?? await _context.Store(calendarDay);
-        }
+        public Task<CalendarDay> PostCalendarDay(CalendarDay calendarDay) => _context.DayOf(calendarDay.Date);
     }
 }
