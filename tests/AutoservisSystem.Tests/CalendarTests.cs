@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using AutoservisSystem.Client.Pages.CalendarPages;
-using AutoservisSystem.Client.Pages.OrderPages;
 using AutoservisSystem.Shared.Models;
 using Bunit;
 using Xunit;
@@ -159,8 +158,7 @@ namespace AutoservisSystem.Tests
             var order = await StoreOrder(owner, car, "STK a prehliadka");
             for (int save = 0; save < 2; save++)
             {
-                var page = Render<OrderEdit>(p => p.Add(c => c.id, order.OrderId.ToString()));
-                page.WaitForAssertion(() => Assert.Equal(owner.CustomerId.ToString(), page.Find("select").GetAttribute("value")));
+                var page = RenderOrderEdit(order);
                 if (save == 0)
                 {
                     await ClickElement(page, ".input-group button.btn", 0);

@@ -164,13 +164,8 @@ namespace AutoservisSystem.Tests
         [Fact]
         public async Task DeletingACustomerTakesItsCarsAndOrders()
         {
-            var owner = await StoreCustomer("Odchádzajúci");
-            await Post("api/Cars", new Car { CustomerId = owner.CustomerId, CarEvidenceNumber = "OD222BB", Brand = "Fiat", ModelType = "Punto" });
-            await Post("api/Orders", new Order
-            {
-                CustomerId = owner.CustomerId, EmployeeId = 1, CarEvidenceNumber = "OD222BB", ReceivedDate = DateTime.Today,
-                Kilometres = 5, Tasks = new() { new WorkTask { Description = "Olej" } }
-            });
+            var (owner, car) = await StoreOwnerWithCar("Odchádzajúci", "OD222BB");
+            await StoreOrder(owner, car, "Olej");
             var page = RenderList();
             await Change(page, "#form1", "Odchádzajúci");
 

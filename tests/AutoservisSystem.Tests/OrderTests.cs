@@ -214,19 +214,12 @@ namespace AutoservisSystem.Tests
             Assert.Contains("2026042", page.Markup);
         }
 
-        private async Task<IRenderedComponent<OrderEdit>> RenderOrderEdit(Order order)
-        {
-            var page = Render<OrderEdit>(p => p.Add(c => c.id, order.OrderId.ToString()));
-            page.WaitForAssertion(() => Assert.Equal(order.CustomerId.ToString(), page.Find("select").GetAttribute("value")));
-            return page;
-        }
-
         [Fact]
         public async Task EditingAnOrderStoresItsTasksAndFields()
         {
             var (owner, car) = await StoreOwnerWithCar("Upravovaný", "BB700AG");
             var order = await StoreOrder(owner, car, "Výmena oleja", "Umyť auto");
-            var page = await RenderOrderEdit(order);
+            var page = RenderOrderEdit(order);
             Assert.Equal(car.CarId.ToString(), page.FindAll("select")[1].GetAttribute("value"));
 
             await ClickElement(page, ".input-group button.btn-danger", 1);
@@ -249,7 +242,7 @@ namespace AutoservisSystem.Tests
         {
             var (owner, car) = await StoreOwnerWithCar("Dielový", "BB800AH");
             var order = await StoreOrder(owner, car, "Výmena filtrov");
-            var page = await RenderOrderEdit(order);
+            var page = RenderOrderEdit(order);
             if (page.FindAll("button").Any(b => b.TextContent == "Nový diel"))
             {
                 await Click(page, "Nový diel");
@@ -284,7 +277,7 @@ namespace AutoservisSystem.Tests
             var (owner, car) = await StoreOwnerWithCar(van ? "Dodávkový" : "Osobný", van ? "BB900AI" : "BB901AJ", van);
             var order = await StoreOrder(owner, car, "Výmena bŕzd", "Kontrola");
             await StorePartLine(order, "Platničky", 10, 3);
-            var page = await RenderOrderEdit(order);
+            var page = RenderOrderEdit(order);
 
             await ClickElement(page, ".input-group button.btn", 0);
             if (allDone)
@@ -305,7 +298,7 @@ namespace AutoservisSystem.Tests
             var (owner, car) = await StoreOwnerWithCar("Prísny", "BB950AK");
             var (other, _) = await StoreOwnerWithCar("Iný", "BB951AL");
             var order = await StoreOrder(owner, car, "Diagnostika");
-            var page = await RenderOrderEdit(order);
+            var page = RenderOrderEdit(order);
 
             await Change(page, "input[form=Kilometres]", "0");
             await Click(page, "Uložiť");

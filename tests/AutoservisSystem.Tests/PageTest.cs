@@ -58,6 +58,14 @@ namespace AutoservisSystem.Tests
             Kilometres = 80000, Tasks = tasks.Select(t => new WorkTask { Description = t }).ToList()
         });
 
+        /// <summary>The order's edit page, once the order has loaded.</summary>
+        protected IRenderedComponent<OrderEdit> RenderOrderEdit(Order order)
+        {
+            var page = Render<OrderEdit>(p => p.Add(c => c.id, order.OrderId.ToString()));
+            page.WaitForAssertion(() => Assert.Equal(order.CustomerId.ToString(), page.Find("select").GetAttribute("value")));
+            return page;
+        }
+
         // Each task is marked on a freshly opened dashboard: the page's reload on the hub message
         // cannot render under bUnit, where hub callbacks come off the renderer's thread.
         protected async Task MarkTaskOnDashboard(string plate, int task)
