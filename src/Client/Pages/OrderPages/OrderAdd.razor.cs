@@ -161,10 +161,11 @@ namespace AutoservisSystem.Client.Pages.OrderPages
                     customerCar = await Http.GetFromJsonAsync<Car>("api/Cars/last");
                 else
                 {
-                    // The customer is stored now, so the next save picks it instead of storing a
-                    // copy; the car form stays as it was.
+                    // The customer is stored now, so the next save picks it from the reloaded list
+                    // instead of storing a copy; the car form stays as it was.
                     newCustomer = false;
                     customerId = orderOwner.CustomerId;
+                    await LoadData();
                 }
                 notCarSelected = false;
             }
