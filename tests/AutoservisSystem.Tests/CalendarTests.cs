@@ -52,12 +52,14 @@ namespace AutoservisSystem.Tests
             string SelectedYear() => page.Find("select option[selected]").TextContent;
             Assert.Equal(DateTime.Today.Year.ToString(), SelectedYear());
 
-            await Change(page, "select", "2", 1);
-            Assert.Equal(DateTime.DaysInMonth(DateTime.Today.Year, 2), page.FindAll("div.day").Count);
-            Assert.Equal((int)(new DateTime(DateTime.Today.Year, 2, 1).DayOfWeek + 6) % 7, page.FindAll("tbody td").TakeWhile(td => td.InnerHtml == "").Count());
+            int other = DateTime.Today.Month == 2 ? 3 : 2;
+            await Change(page, "select", other.ToString(), 1);
+            Assert.Equal(DateTime.DaysInMonth(DateTime.Today.Year, other), page.FindAll("div.day").Count);
+            Assert.Equal((int)(new DateTime(DateTime.Today.Year, other, 1).DayOfWeek + 6) % 7, page.FindAll("tbody td").TakeWhile(td => td.InnerHtml == "").Count());
+            page.WaitForAssertion(() => Assert.Empty(page.FindAll("div.day")[25].QuerySelectorAll(".day-alert")));
 
             await Change(page, "select", "2021");
-            Assert.Equal(("2021", 28), (SelectedYear(), page.FindAll("div.day").Count));
+            Assert.Equal(("2021", DateTime.DaysInMonth(2021, other)), (SelectedYear(), page.FindAll("div.day").Count));
         }
 
         [Fact]

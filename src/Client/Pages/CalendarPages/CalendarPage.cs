@@ -13,7 +13,7 @@ using System.Threading.Tasks;
 namespace AutoservisSystem.Client.Pages.CalendarPages
 {
     [Route("/calendarPage")]
-    public class CalendarPage : ComponentBase
+    public class CalendarPage : ComponentBase, IDisposable
     {
         /// <summary>
         /// Calendar with events
@@ -34,7 +34,7 @@ namespace AutoservisSystem.Client.Pages.CalendarPages
         /// <summary>
         /// Today's date is preselected so the side panel has a day before the user clicks.
         /// </summary>
-        private CalendarDay selectedDay = new CalendarDay() { Date = DateTime.Now };
+        private CalendarDay selectedDay = new CalendarDay() { Date = DateTime.Now.Date };
         private List<CalendarDay> days = new List<CalendarDay>();
         private int rowsCount = 6;
 
@@ -277,6 +277,9 @@ namespace AutoservisSystem.Client.Pages.CalendarPages
             {
                 SelectMonth(e);
             }
+            // The grid is built again from the days stored for the new year and month.
+            await LoadData();
+            RefreshCalendar();
 
             // Only real days with CalendarDayId 0, meaning not yet stored, are posted. Leading
             // blanks have DayNumber 0 and are never sent.

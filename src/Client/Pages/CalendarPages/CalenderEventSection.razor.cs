@@ -15,7 +15,7 @@ using AutoservisSystem.Shared;
 
 namespace AutoservisSystem.Client.Pages.CalendarPages
 {
-    public class CalenderEventSection : ComponentBase
+    public class CalenderEventSection : ComponentBase, IDisposable
     {
         [Inject]
         private IJSRuntime IJS { get; set; }
@@ -233,8 +233,7 @@ namespace AutoservisSystem.Client.Pages.CalendarPages
         public void Dispose()
         {
             // The returned task is not awaited, so disposal can still be running after this method
-            // returns. The class does not implement IDisposable, so the renderer never calls this
-            // on its own.
+            // returns.
             hubConnection.DisposeAsync();
         }
 
