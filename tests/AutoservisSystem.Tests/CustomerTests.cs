@@ -81,6 +81,26 @@ namespace AutoservisSystem.Tests
         }
 
         [Fact]
+        public async Task AClearedEmailIsOptionalOnAddAndEditAndAClearedSurnameIsRefused()
+        {
+            var before = (await Get<Customer[]>("api/Customers")).Length;
+            await FillCustomerAdd("Eva", "", "0905 321 321", "");
+            Assert.Equal(before, (await Get<Customer[]>("api/Customers")).Length);
+
+            await FillCustomerAdd("Eva", "bezmailová", "0905 321 321", "");
+            WaitForNavigation("customerInfoes");
+            var stored = await Get<Customer>("api/Customers/last");
+            Assert.Equal(("Bezmailová", ""), (stored.Surname, stored.Email));
+
+            var edited = await Post("api/Customers", new Customer { Name = "Eva", Surname = "Mailová", MobileNumber = "0905 321 322", Email = "eva@example.sk" });
+            var page = Render<CustomerEdit>(p => p.Add(c => c.id, edited.CustomerId.ToString()));
+            page.WaitForAssertion(() => Assert.Equal("eva@example.sk", page.Find("input[form=Email]").GetAttribute("value")));
+            await Change(page, "input[form=Email]", "");
+            await Click(page, "Uložiť");
+            Assert.Equal("", (await Get<Customer>("api/Customers/" + edited.CustomerId)).Email);
+        }
+
+        [Fact]
         public async Task AForeignNumberIsStoredAsTyped()
         {
             await FillCustomerAdd("Hans", "Müller", "+4915112345678", "hans@example.de", foreign: true);

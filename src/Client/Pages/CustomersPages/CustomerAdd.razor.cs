@@ -13,7 +13,7 @@ using Microsoft.AspNetCore.SignalR.Client;
 namespace AutoservisSystem.Client.Pages.CustomersPages
 {
     [Route("/customerAdd")]
-    public class CustomerAdd : ComponentBase
+    public class CustomerAdd : ComponentBase, IDisposable
     {
         private HubConnection hubConnection;
 
@@ -206,10 +206,9 @@ namespace AutoservisSystem.Client.Pages.CustomersPages
             isValidEmail = IsEmailValid(customer.Email);
             isValidPhoneNumber = foreign ? isDigit(customer.MobileNumber) : isPhoneNumber(customer.MobileNumber);
             // && binds tighter than ||. The check passes when e-mail, phone and surname are all
-            // valid, or when no e-mail was entered (null) and phone and surname are valid. An
-            // empty e-mail string is not null and fails IsEmailValid, so it does not take the
-            // second branch.
-            if (isValidEmail && isValidPhoneNumber && customer.Surname != null || customer.Email == null && isValidPhoneNumber && customer.Surname != null)
+            // valid, or when no e-mail was entered (null, or a field cleared to empty) and phone
+            // and surname are valid. A surname must not be empty.
+            if (isValidEmail && isValidPhoneNumber && !string.IsNullOrEmpty(customer.Surname) || string.IsNullOrEmpty(customer.Email) && isValidPhoneNumber && !string.IsNullOrEmpty(customer.Surname))
             {
                 // Foreign numbers are stored exactly as typed. Only local numbers are reformatted,
                 // and only after they pass validation, because ChangePhoneNumberFormat assumes the

@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 namespace AutoservisSystem.Client.Pages.CustomersPages
 {
      [Route("/customerEdit/{id}")]
-    public partial class CustomerEdit 
+    public partial class CustomerEdit : IDisposable
     { 
         [Inject] private NavigationManager NavigationManager { get; set; }
         [Inject] private HttpClient Http{ get; set; }
@@ -45,7 +45,8 @@ namespace AutoservisSystem.Client.Pages.CustomersPages
 
         public void Dispose()
         {
-            hubConnection.DisposeAsync();;
+            // The connection is built only once the customer has loaded.
+            hubConnection?.DisposeAsync();
         }
 
         public async Task UpdateCustomer()
@@ -55,11 +56,11 @@ namespace AutoservisSystem.Client.Pages.CustomersPages
             // match the Slovak mobile formats checked in isPhoneNumber.
             isValidPhoneNumber = foreign ? isDigit(customer.MobileNumber) : isPhoneNumber(customer.MobileNumber);
 
-            // A null e-mail is accepted even though IsEmailValid returns false for it, so the
-            // e-mail stays optional.
-            if (isValidEmail || customer.Email == null)
+            // A null or empty e-mail is accepted even though IsEmailValid returns false for it, so
+            // the e-mail stays optional.
+            if (isValidEmail || string.IsNullOrEmpty(customer.Email))
             {
-                if (isValidPhoneNumber && customer.Surname != null)
+                if (isValidPhoneNumber && !string.IsNullOrEmpty(customer.Surname))
                 {
                     // Only local numbers are reformatted, because ChangePhoneNumberFormat assumes
                     // the fixed lengths that isPhoneNumber enforced.

@@ -13,7 +13,7 @@ using Microsoft.JSInterop;
 namespace AutoservisSystem.Client.Pages.CustomersPages
 {
     [Route("/customerInfoes")]
-    public partial class CustomerInfoes
+    public partial class CustomerInfoes : IDisposable
     {
         [Inject] private IJSRuntime IJS { get; set; }
         [Inject] private NavigationManager NavigationManager { get; set; }
