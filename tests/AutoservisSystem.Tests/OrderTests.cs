@@ -318,7 +318,10 @@ namespace AutoservisSystem.Tests
         {
             var (owner, car) = await StoreOwnerWithCar("Dashboardový", "BB990AM");
             var order = await StoreOrder(owner, car, "Vymeniť žiarovku", "Dotiahnuť kolesá");
+            var (bareOwner, bare) = await StoreOwnerWithCar("Bezúlohový", "BB991AN");
+            await StoreOrder(bareOwner, bare);
             var page = Render<DashBoard>();
+            page.WaitForAssertion(() => Assert.Contains("BB991AN", page.Markup));
             page.WaitForAssertion(() => Assert.Contains("BB990AM", page.Markup));
             var row = page.FindAll("tbody tr").First(r => r.TextContent.Contains("BB990AM")).TextContent;
             Assert.Contains("Opel", row);

@@ -73,8 +73,8 @@ namespace AutoservisSystem.Client.Pages.DashBoardPages
                     builder.AddMarkupContent(17, "\n                ");
 
                     builder.OpenElement(18, "td");
-                    // First() throws on an order with no tasks, and a null Tasks list throws too.
-                    builder.AddContent(19, order.Tasks.First().Description);
+                    // An order with no tasks shows an empty cell; a null Tasks list throws.
+                    builder.AddContent(19, order.Tasks.FirstOrDefault()?.Description);
                     builder.CloseElement();
                     builder.AddMarkupContent(20, "\n                ");
 
