@@ -2,11 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using AutoservisSystem.Client.Pages.DashBoardPages;
 using AutoservisSystem.Client.Pages.OrderPages;
 using AutoservisSystem.Shared.Models;
 using Bunit;
+using Microsoft.AspNetCore.SignalR.Client;
 using Xunit;
 
 namespace AutoservisSystem.Tests
@@ -212,6 +214,15 @@ namespace AutoservisSystem.Tests
             Assert.Equal("Súčet: 74 € DPH: 14.8 € Súčet s DPH: 88.8 €", Cells(2)[3]);
             Assert.Contains("Výmena bŕzd, Kontrola svetiel", page.Markup);
             Assert.Contains("2026042", page.Markup);
+
+            // A line removed elsewhere leaves the sheet when the hub tells it to reload.
+            var line = Assert.Single((await Get<Dictionary<int, OrdersPart>>("api/OrdersParts/orderId/" + order.OrderId)).Values);
+            await Server.Api.DeleteAsync("api/OrdersParts/" + line.OrdersPartId);
+            await using var hub = new HubConnectionBuilder().WithUrl(new Uri(Server.BaseAddress, "OrderHub")).Build();
+            await hub.StartAsync();
+            await hub.SendAsync("SendMessage");
+            Assert.True(SpinWait.SpinUntil(() => { page.Render(_ => { }); return !page.Markup.Contains("Brzdové platničky"); }, TimeSpan.FromSeconds(10)));
+            Assert.Equal("Práca", Cells(0)[0]);
         }
 
         [Fact]

@@ -13,7 +13,7 @@ using System.Threading.Tasks;
 namespace AutoservisSystem.Client.Pages.OrderPages
 {
     [Route("/orderAdd")]
-    public partial class OrderAdd
+    public partial class OrderAdd : IDisposable
     {
         private Order order = new Order();
         private Customer orderOwner = new Customer();

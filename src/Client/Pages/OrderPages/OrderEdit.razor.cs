@@ -18,7 +18,7 @@ namespace AutoservisSystem.Client.Pages.OrderPages
     /// value from the loaded order the first time it runs.
     /// </summary>
     [Route("/orderEdit/{id}")]
-    public class OrderEdit : ComponentBase
+    public class OrderEdit : ComponentBase, IDisposable
     {
         [Parameter] public string id { get; set; }
         [Inject] private NavigationManager NavigationManager { get; set; }

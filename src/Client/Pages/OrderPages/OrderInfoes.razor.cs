@@ -14,7 +14,7 @@ using System;
 namespace AutoservisSystem.Client.Pages.OrderPages
 {
     [Route("/orderInfoes")]
-    public partial class OrderInfoes
+    public partial class OrderInfoes : IDisposable
     {
         [Inject] private IJSRuntime IJS { get; set; }
         [Inject] private NavigationManager NavigationManager { get; set; }
@@ -174,7 +174,7 @@ namespace AutoservisSystem.Client.Pages.OrderPages
                 return true;
             }
             // FirstOrDefault may give null; the name and task checks swallow the resulting
-            // exceptions, while the surname check does not.
+            // exceptions, and the surname check skips a missing customer or surname.
             Customer currentCustomer = customers.Where(c => c.CustomerId == tmpOrder.CustomerId).FirstOrDefault();
 
             try
@@ -195,7 +195,7 @@ namespace AutoservisSystem.Client.Pages.OrderPages
             }
             catch { }
 
-            if (RemoveAccents(currentCustomer.Surname.ToUpper()).Contains(RemoveAccents(findOrder.ToUpper())))
+            if (currentCustomer?.Surname != null && RemoveAccents(currentCustomer.Surname.ToUpper()).Contains(RemoveAccents(findOrder.ToUpper())))
             {
                 return true;
             }

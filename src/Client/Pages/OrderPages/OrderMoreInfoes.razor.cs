@@ -16,7 +16,7 @@ namespace AutoservisSystem.Client.Pages.OrderPages
     /// Shows the tasks of one order with a done/not-done toggle per task; it requires Order to be
     /// set before the first render, since Order.Tasks is read without a null check on Order.
     /// </summary>
-    public class OrderMoreInfoes : ComponentBase
+    public class OrderMoreInfoes : ComponentBase, IDisposable
     {
         [Parameter]
         public Order Order { get; set; }

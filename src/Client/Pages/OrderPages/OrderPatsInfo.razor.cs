@@ -2,6 +2,7 @@ using AutoservisSystem.Shared.Models;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.SignalR.Client;
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
@@ -14,7 +15,7 @@ namespace AutoservisSystem.Client.Pages.OrderPages
     /// Lists the parts of one order with unit and total prices, and reloads when the order hub
     /// broadcasts.
     /// </summary>
-    public class OrderPatsInfo : ComponentBase
+    public class OrderPatsInfo : ComponentBase, IDisposable
     {
         [Parameter]
         public int OrderId { get; set; }
@@ -51,8 +52,8 @@ namespace AutoservisSystem.Client.Pages.OrderPages
 
                 foreach (int id in ordersParts.Keys)
                 {
-                    // Takes the first part with this id; if none has loaded yet, part is null and
-                    // the row below cannot render.
+                    // LoadData hands over the lines only together with their parts, so each id has
+                    // its part.
                     Part part = parts.Where(p => p.PartId == id).FirstOrDefault();
 
                     builder.OpenElement(6, "tr");
@@ -129,14 +130,17 @@ namespace AutoservisSystem.Client.Pages.OrderPages
         {
             // Ids come from the dictionary keys, so one request per part follows and loading time
             // grows with the part count.
-            ordersParts = await Http.GetFromJsonAsync<Dictionary<int, OrdersPart>>("api/OrdersParts/orderId/" + this.OrderId);
+            var loadedOrdersParts = await Http.GetFromJsonAsync<Dictionary<int, OrdersPart>>("api/OrdersParts/orderId/" + this.OrderId);
+            var loadedParts = new List<Part>();
 
-            foreach(int id in ordersParts.Keys)
+            foreach(int id in loadedOrdersParts.Keys)
             {
-                // Parts are appended without clearing, so each hub reload adds another copy of
-                // every part; lookup above takes only the first.
-                parts.Add(await Http.GetJsonAsync<Part>("api/Parts/" + id));
+                // Each load fetches the parts afresh, so a reload shows their current fields.
+                loadedParts.Add(await Http.GetJsonAsync<Part>("api/Parts/" + id));
             }
+            // A render during the requests still shows the previous lines with their parts.
+            parts = loadedParts;
+            ordersParts = loadedOrdersParts;
             
             StateHasChanged();
         }

@@ -41,7 +41,7 @@ namespace AutoservisSystem.Client.Pages.OrderPages
         private List<Part> parts = new();
         /// <summary>
         /// Keyed by OrdersPartId, so one part ordered on two lines still gives two table rows.
-        /// Entries are never removed, so keys from an earlier load stay in place.
+        /// SortParts builds it again from the loaded order on each render.
         /// </summary>
         private Dictionary<int, Part> sortedParts = new();
 
@@ -154,8 +154,7 @@ namespace AutoservisSystem.Client.Pages.OrderPages
                 {
                     foreach (int ordersPartId in sortedParts.Keys)
                     {
-                        // FirstOrDefault gives null when a stored key no longer matches any line
-                        // of a reloaded order, and the Pieces reads below would then throw.
+                        // Every key comes from a line of the loaded order, so the line is found.
                         OrdersPart ordersPart = order.OrdersParts.Where(o => o.OrdersPartId == ordersPartId).FirstOrDefault();
                         Part part = sortedParts[ordersPartId];
 
@@ -303,15 +302,16 @@ namespace AutoservisSystem.Client.Pages.OrderPages
 
             // Each line fetches its part one at a time, so an order with n lines makes n requests
             // in a row.
+            var loadedParts = new List<Part>();
             if (order.OrdersParts != null)
             {
                 foreach (var p in order.OrdersParts)
                 {
-                    // parts is never cleared, so each reload appends another copy of every part;
-                    // SortParts takes the first match, so old entries win.
-                    parts.Add(await Http.GetFromJsonAsync<Part>("api/Parts/" + p.PartId));
+                    // Each load fetches the parts afresh, so the sheet prints their current fields.
+                    loadedParts.Add(await Http.GetFromJsonAsync<Part>("api/Parts/" + p.PartId));
                 }
             }
+            parts = loadedParts;
 
             StateHasChanged();
 
@@ -319,12 +319,11 @@ namespace AutoservisSystem.Client.Pages.OrderPages
 
         private void SortParts()
         {
+            sortedParts.Clear();
             foreach (OrdersPart ordersPart in order.OrdersParts)
             {
                 Part part = parts.Where(p => p.PartId == ordersPart.PartId).FirstOrDefault();
 
-                // The key check lets SortParts run on every render without Add throwing on keys
-                // already present.
                 if (!sortedParts.ContainsKey(ordersPart.OrdersPartId))
                 {
                     sortedParts.Add(ordersPart.OrdersPartId, part);
