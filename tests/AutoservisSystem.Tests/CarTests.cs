@@ -74,11 +74,12 @@ namespace AutoservisSystem.Tests
         }
 
         [Fact]
-        public async Task WithNoOwnerChosenNothingIsStored()
+        public async Task WithNoOwnerChosenNothingIsStoredEvenBeforeTheListLoads()
         {
             var before = (await Get<Car[]>("api/Cars")).Length;
             await StoreOwner("Nevybraný");
             var page = Render<CarAdd>();
+            await Click(page, "Uložiť");
             page.WaitForElement("select option:nth-child(2)");
             await Change(page, "input[form=CarEvidenceNumber]", "NR999XY");
             await Change(page, "input[form=Brand]", "Kia");

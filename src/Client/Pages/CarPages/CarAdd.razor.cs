@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 namespace AutoservisSystem.Client.Pages.CarPages
 {
     [Route("/carAdd")]
-    public class CarAdd : ComponentBase
+    public class CarAdd : ComponentBase, IDisposable
     {
         [Inject]
         private NavigationManager NavigationManager { get; set; }
@@ -439,9 +439,9 @@ namespace AutoservisSystem.Client.Pages.CarPages
             else
             {
                 // FirstOrDefault yields null when custromerID still holds the int.MaxValue
-                // "nothing chosen" value or an ID no longer in the list. A null owner makes the
-                // save condition below fail.
-                customerInList = customers.Where(c => c.CustomerId == custromerID).FirstOrDefault();
+                // "nothing chosen" value or an ID no longer in the list, and so does a list not
+                // loaded yet. A null owner makes the save condition below fail.
+                customerInList = customers?.Where(c => c.CustomerId == custromerID).FirstOrDefault();
             }
             // A null VIN skips the length check entirely, so a car with no VIN can be saved.
             // vinLength then keeps whatever value the previous attempt left.
@@ -559,12 +559,12 @@ namespace AutoservisSystem.Client.Pages.CarPages
         }
         /// <summary>
         /// A VIN must be exactly 17 characters. A wrong length clears car.VIN, so the input shows
-        /// empty after the re-render and sets the flag that shows the length message. On the next
-        /// save a cleared VIN has length 0 and fails again.
+        /// empty after the re-render and sets the flag that shows the length message. An empty VIN
+        /// counts as none, so the next save passes without one.
         /// </summary>
         private bool VINCheck(string vin)
         {
-            if (vin.Length != 17)
+            if (vin.Length != 17 && vin != string.Empty)
             {
                 car.VIN = string.Empty;
                 return vinLength =  false;

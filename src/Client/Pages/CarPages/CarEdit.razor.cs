@@ -19,7 +19,7 @@ namespace AutoservisSystem.Client.Pages.CarPages
     /// numbers, and reusing or computing them would confuse which element is which between renders.
     /// </summary>
     [Route("/carEdit/{id}")]
-    public class CarEdit : ComponentBase
+    public class CarEdit : ComponentBase, IDisposable
     {
         /// <summary>
         /// Placeholder until LoadData replaces it. Brand and ModelType start empty, so their "must
@@ -462,9 +462,10 @@ namespace AutoservisSystem.Client.Pages.CarPages
             isValidEvidenceNumber = EvidenceNumberValidation(car.CarEvidenceNumber);
 
             // The owner is resolved from the current selection. It is null when the selection
-            // matches no loaded customer, for example 0 or the sentinel, and that blocks the save.
-            carOwner = customers.Where(c => c.CustomerId == customerID).FirstOrDefault();
-            // A null VIN is not checked and passes. Only a non-null VIN must have exactly 17
+            // matches no loaded customer, for example 0 or the sentinel, or the customers have not
+            // loaded yet, and that blocks the save.
+            carOwner = customers?.Where(c => c.CustomerId == customerID).FirstOrDefault();
+            // A null or empty VIN passes. Only a VIN that is filled in must have exactly 17
             // characters.
             if (car.VIN != null)
             {
@@ -547,12 +548,12 @@ namespace AutoservisSystem.Client.Pages.CarPages
         }
         /// <summary>
         /// Besides returning the result, this stores it in vinLength for the render. On a wrong
-        /// length it also empties the VIN field, so the user has to type it again. For example, 16
-        /// or 18 characters both fail.
+        /// length it also empties the VIN field, so the user types it again or saves without one.
+        /// For example, 16 or 18 characters both fail.
         /// </summary>
         private bool VINCheck(string vin)
         {
-            if (vin.Length != 17)
+            if (vin.Length != 17 && vin != string.Empty)
             {
                 car.VIN = string.Empty;
                 return vinLength = false;
@@ -561,12 +562,12 @@ namespace AutoservisSystem.Client.Pages.CarPages
         }
         /// <summary>
         /// Takes the owner from the loaded car's CustomerId and copies that id into the select
-        /// binding.
+        /// binding; an owner missing from the list leaves 0, so the owner must be chosen.
         /// </summary>
         private Customer SelectCarOwner()
         {
             carOwner = customers.Where(c => c.CustomerId == car.CustomerId).FirstOrDefault();
-            customerID = carOwner.CustomerId;
+            customerID = carOwner?.CustomerId ?? 0;
             return carOwner;
         }
         /// <summary>

@@ -25,7 +25,7 @@ namespace AutoservisSystem.Client.Pages.CarPages
     /// another page reloads both lists.
     /// </summary>
     [Route("/carInfoes")]
-    public class CarInfoes : ComponentBase
+    public class CarInfoes : ComponentBase, IDisposable
     {
         [Inject]
         private IJSRuntime IJS { get; set; }
@@ -216,10 +216,10 @@ namespace AutoservisSystem.Client.Pages.CarPages
         private string SelectCustomer(Car car)
         {
             // Returns the first customer with a matching id; with no match, customer is null and
-            // the next line throws during render.
+            // the owner cell stays blank.
             Customer customer = customers.Where(c => c.CustomerId == car.CustomerId).FirstOrDefault();
             // Also stores the full name in customerName, which this page only writes.
-            return customerName = customer.Name + " " + customer.Surname;
+            return customerName = customer?.Name + " " + customer?.Surname;
         }
 
         private void ViewMoreInfoCar(Car car)
@@ -298,8 +298,8 @@ namespace AutoservisSystem.Client.Pages.CarPages
             }
             catch { }
 
-            // Unlike the fields above, the surname check below has no try, so a car whose owner is
-            // missing from customers throws here.
+            // Unlike the fields above, the surname check below has no try; it skips a car whose
+            // owner is missing from customers or has no surname.
             Customer customer = customers.Where(c => c.CustomerId == car.CustomerId).FirstOrDefault();
 
             try
@@ -314,7 +314,7 @@ namespace AutoservisSystem.Client.Pages.CarPages
             catch { }
 
 
-            if (RemoveAccents(customer.Surname.ToUpper()).Contains(RemoveAccents(findCar.ToUpper())))
+            if (customer?.Surname != null && RemoveAccents(customer.Surname.ToUpper()).Contains(RemoveAccents(findCar.ToUpper())))
             {
                 return true;
             }
