@@ -32,7 +32,7 @@ namespace AutoservisSystem.Client.Pages.CarPages
         /// int.MaxValue is the marker for "no owner chosen". It drives the owner message and is
         /// never matched by a real customer ID in the lookup.
         /// </summary>
-        private int custromerID = int.MaxValue;
+        private int customerID = int.MaxValue;
         private HubConnection hubConnection;
         private Customer[] customers;
         /// <summary>
@@ -320,12 +320,12 @@ namespace AutoservisSystem.Client.Pages.CarPages
                 builder.OpenElement(161, "select");
                 builder.AddAttribute(162, "name", "number");
                 builder.AddAttribute(163, "class", "form-control selectpicker");
-                builder.AddAttribute(164, "value", BindConverter.FormatValue(custromerID));
-                builder.AddAttribute(165, "onchange", EventCallback.Factory.CreateBinder(this, (int value) => custromerID = value, custromerID));
+                builder.AddAttribute(164, "value", BindConverter.FormatValue(customerID));
+                builder.AddAttribute(165, "onchange", EventCallback.Factory.CreateBinder(this, (int value) => customerID = value, customerID));
                 builder.SetUpdatesAttributeName("value");
                 builder.OpenElement(166, "option");
                 // The placeholder option has an empty value. It is the choice shown while
-                // custromerID still holds int.MaxValue, which matches no option.
+                // customerID still holds int.MaxValue, which matches no option.
                 builder.AddAttribute(167, "value");
                 builder.AddMarkupContent(168, "Vyberte zakazníka");
                 builder.CloseElement();
@@ -344,7 +344,7 @@ namespace AutoservisSystem.Client.Pages.CarPages
                 }
                 builder.CloseElement();
                 // The owner message is shown only while the marker value is still set.
-                if (custromerID == int.MaxValue)
+                if (customerID == int.MaxValue)
                 {
                     builder.AddMarkupContent(173, "<div data-bn-type=\"text\" class=\"validation-message\">*Je potrebné vybrať majiteľa</div>");
                 }
@@ -377,7 +377,7 @@ namespace AutoservisSystem.Client.Pages.CarPages
             await hubConnection.StartAsync();
             await LoadData();
         }
-        #region SingalR
+        #region SignalR
         private void CallLoadData()
         {
             Task.Run(async () => {
@@ -388,8 +388,7 @@ namespace AutoservisSystem.Client.Pages.CarPages
         {
             // The customer array replaces the old one whole. The owner lookup and the select
             // options both read from it.
-            var tmp = await Http.GetFromJsonAsync<Customer[]>("api/Customers");
-            customers = tmp;
+            customers = await Http.GetFromJsonAsync<Customer[]>("api/Customers");
             StateHasChanged();
 
         }
@@ -420,7 +419,7 @@ namespace AutoservisSystem.Client.Pages.CarPages
         }
         #endregion
         // Returns whether the car was stored; order entry goes on only then.
-        public async Task<bool> CreateCar(Customer tmpCustomer = null)
+        public async Task<bool> CreateCar(Customer owner = null)
         {
             // The plate check runs on every save attempt and is stored in a field, so a failed
             // check stays visible after the re-render.
@@ -428,20 +427,20 @@ namespace AutoservisSystem.Client.Pages.CarPages
 
             Customer customerInList;
 
-            // When NewCar is true the owner comes from the caller (tmpCustomer). Otherwise it
+            // When NewCar is true the owner is the one the caller passes. Otherwise it
             // comes from the loaded list by the selected ID. The save button rendered by this page
             // always passes null, so in the NewCar case this path only gets an owner when another
             // caller supplies one.
             if (NewCar)
             {
-                customerInList = tmpCustomer;
+                customerInList = owner;
             }
             else
             {
-                // FirstOrDefault yields null when custromerID still holds the int.MaxValue
+                // FirstOrDefault yields null when customerID still holds the int.MaxValue
                 // "nothing chosen" value or an ID no longer in the list, and so does a list not
                 // loaded yet. A null owner makes the save condition below fail.
-                customerInList = customers?.Where(c => c.CustomerId == custromerID).FirstOrDefault();
+                customerInList = customers?.Where(c => c.CustomerId == customerID).FirstOrDefault();
             }
             // A null VIN skips the length check entirely, so a car with no VIN can be saved.
             // vinLength then keeps whatever value the previous attempt left.

@@ -25,7 +25,7 @@ namespace AutoservisSystem.Client.Pages.CarPages
         /// Placeholder until LoadData replaces it. Brand and ModelType start empty, so their "must
         /// choose" messages show until the real car arrives.
         /// </summary>
-        private AutoservisSystem.Shared.Models.Car car = new AutoservisSystem.Shared.Models.Car() { Brand = string.Empty, ModelType = string.Empty };
+        private Car car = new Car() { Brand = string.Empty, ModelType = string.Empty };
         private HubConnection hubConnection;
         private Customer[] customers;
         private Customer carOwner;

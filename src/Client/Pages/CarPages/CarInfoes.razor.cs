@@ -341,7 +341,7 @@ namespace AutoservisSystem.Client.Pages.CarPages
         {
             // Uses the browser's confirm dialog; returns false on cancel, and then nothing is
             // deleted or sent.
-            bool confirmResult = await IJS.InvokeAsync<bool>("confirm", new object[] { "Naozaj chcete odstrániť auto ?" });
+            bool confirmResult = await IJS.InvokeAsync<bool>("confirm", "Naozaj chcete odstrániť auto ?");
             if (confirmResult)
             {
                 // The response status is not checked, so the hub message and reload happen even if
