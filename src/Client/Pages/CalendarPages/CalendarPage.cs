@@ -242,9 +242,7 @@ namespace AutoservisSystem.Client.Pages.CalendarPages
         {
             // The request is keyed by the current year and month. Changing either only takes
             // effect on the next load.
-            CalendarDay[] forecasts = await Http.GetFromJsonAsync<CalendarDay[]>($"api/CalendarDays/{year}/{month}");
-
-            loadedDays = forecasts;
+            loadedDays = await Http.GetFromJsonAsync<CalendarDay[]>($"api/CalendarDays/{year}/{month}");
             StateHasChanged();
         }
         public void Dispose()
@@ -314,23 +312,23 @@ namespace AutoservisSystem.Client.Pages.CalendarPages
             DateTime firstDay = new DateTime(year, month, 1);
             // DayOfWeek counts Sunday as 0, but the grid starts on Monday. Sunday needs 6 leading
             // blanks, and any other day needs its index minus 1, so a Wednesday (3) gets 2.
-            int fistDayOfMonthIndex = (int)firstDay.DayOfWeek;
-            int fistDayInCalendar;
-            if (fistDayOfMonthIndex == 0)
+            int firstDayOfMonthIndex = (int)firstDay.DayOfWeek;
+            int firstDayInCalendar;
+            if (firstDayOfMonthIndex == 0)
             {
-                fistDayInCalendar = 6;
+                firstDayInCalendar = 6;
             }
             else
             {
-                fistDayInCalendar = fistDayOfMonthIndex - 1;
+                firstDayInCalendar = firstDayOfMonthIndex - 1;
             }
 
-            for (int i = 0; i < fistDayInCalendar; i++)
+            for (int i = 0; i < firstDayInCalendar; i++)
             {
                 days.Add(new CalendarDay() { DayNumber = 0, IsEmpty = true });
             }
             int monthDaysCount = DateTime.DaysInMonth(year, month);
-            for (int i = 0; i < Convert.ToInt32(monthDaysCount); i++)
+            for (int i = 0; i < monthDaysCount; i++)
             {
                 if (loadedDays != null)
                 {
@@ -367,7 +365,7 @@ namespace AutoservisSystem.Client.Pages.CalendarPages
             }
             else
             {
-                rowsCount = Convert.ToInt32(days.Count / 7) + 1;
+                rowsCount = days.Count / 7 + 1;
             }
 
         }

@@ -292,7 +292,7 @@ namespace AutoservisSystem.Client.Pages.CalendarPages
             else
             {
                 await IJS.InvokeAsync<string>("alert",
-                  $"Zle zadaný dátum");
+                  "Zle zadaný dátum");
             }
 
             // Peers are notified even when the date check failed and nothing was saved. When the
