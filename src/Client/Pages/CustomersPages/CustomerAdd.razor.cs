@@ -263,7 +263,7 @@ namespace AutoservisSystem.Client.Pages.CustomersPages
         {
             try
             {
-                var addr = new System.Net.Mail.MailAddress(email);
+                var addr = new MailAddress(email);
                 return addr.Address == email;
             }
             catch
@@ -355,7 +355,7 @@ namespace AutoservisSystem.Client.Pages.CustomersPages
         {
             // Toggles foreign on each checkbox click. The state is not read back from the
             // checkbox, so the two stay in step only through clicks.
-            foreign = foreign ? foreign = false : foreign = true;
+            foreign = !foreign;
         }
 
         private void TypeOfCustomer()

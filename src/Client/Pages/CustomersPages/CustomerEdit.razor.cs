@@ -170,7 +170,7 @@ namespace AutoservisSystem.Client.Pages.CustomersPages
 
         private void SetForeignNumber()
         {
-            foreign = foreign ? foreign = false : foreign = true;
+            foreign = !foreign;
         }
 
         private void ModifyName(Customer customer)
@@ -186,7 +186,7 @@ namespace AutoservisSystem.Client.Pages.CustomersPages
         private bool CheckForeign()
         {
             // Sets foreign as a side effect and returns its new value.
-            return isPhoneNumber(customer.MobileNumber) ? foreign = false : foreign = true;
+            return foreign = !isPhoneNumber(customer.MobileNumber);
         }
     }
 }

@@ -170,7 +170,7 @@ namespace AutoservisSystem.Client.Pages.CustomersPages
                 {
                     // The delete result is not checked; other screens are notified and this list
                     // is reloaded through navigation either way.
-                    await Http.DeleteAsync("api/Customers/" + id.ToString());
+                    await Http.DeleteAsync("api/Customers/" + id);
                     if (IsConnected) await SendMessage();
                     NavigationManager.NavigateTo("customerInfoes");
                 }
