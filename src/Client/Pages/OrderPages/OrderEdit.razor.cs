@@ -353,7 +353,7 @@ namespace AutoservisSystem.Client.Pages.OrderPages
                 {
                     builder.AddMarkupContent(129, "<label for=\"part\" class=\"control-label\">Diely:</label>\n                        <br>");
                     // item is a PartId, the key of ordersParts, and it is also the key passed to
-                    // RemoveOdersPart.
+                    // RemoveOrdersPart.
                     foreach (int item in ordersParts.Keys)
                     {
                         Part listedPart = parts.Where(p => p.PartId == item).FirstOrDefault();
@@ -381,7 +381,7 @@ namespace AutoservisSystem.Client.Pages.OrderPages
                         builder.AddAttribute(148, "class", "btn btn-danger");
                         builder.AddAttribute(149, "style", "float:right;");
                         builder.AddAttribute(150, "type", "button");
-                        builder.AddAttribute(151, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(async () => await RemoveOdersPart(item))));
+                        builder.AddAttribute(151, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => RemoveOrdersPart(item)));
                         builder.AddMarkupContent(152, "Odstrániť");
                         builder.CloseElement();
                         builder.CloseElement();
@@ -569,7 +569,7 @@ namespace AutoservisSystem.Client.Pages.OrderPages
             builder.OpenElement(256, "button");
             builder.AddAttribute(257, "class", "btn btn-primary");
             builder.AddAttribute(258, "type", "button");
-            builder.AddAttribute(259, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(async () => await AddPart())));
+            builder.AddAttribute(259, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, AddPart));
             builder.AddMarkupContent(260, "Pridať diel");
             builder.CloseElement();
             builder.CloseElement();
@@ -1031,7 +1031,7 @@ namespace AutoservisSystem.Client.Pages.OrderPages
         /// Remove ordersPart from database and ordersParts list
         /// </summary>
         /// <param name="key">Selected key.</param>
-        public async Task RemoveOdersPart(int key)
+        public async Task RemoveOrdersPart(int key)
         {
             // The server record is deleted first. The local entry is then removed so the next
             // render and SetPrice no longer count it.

@@ -196,15 +196,15 @@ namespace AutoservisSystem.Client.Pages.OrderPages
             builder.CloseElement();
             builder.AddMarkupContent(67, "\n                        ");
             builder.OpenElement(68, "td");
-            // isVan returns the hourly labour rate, not a flag: 22 for a van, 20 for any other
-            // car, 0 when the customer has no car list.
-            builder.AddContent(69, isVan());
+            // The hourly labour rate: 22 for a van, 20 for any other car, 0 when the customer has
+            // no car list.
+            builder.AddContent(69, HourlyRate());
             builder.AddMarkupContent(70, " €");
             builder.CloseElement();
             builder.AddMarkupContent(71, "\n                        ");
             builder.OpenElement(72, "td");
             // Labour total is rate times hours. Example: 3.5 hours on a van gives 22 * 3.5 = 77.
-            builder.AddContent(73, isVan() * order.Hours);
+            builder.AddContent(73, HourlyRate() * order.Hours);
             builder.AddMarkupContent(74, " €");
             builder.CloseElement();
             builder.CloseElement();
@@ -339,15 +339,15 @@ namespace AutoservisSystem.Client.Pages.OrderPages
             hubConnection.DisposeAsync();
         }
 
-        private double isVan()
+        private double HourlyRate()
         {
             if (customer.Cars != null)
             {
                 // The labour rate is based on the customer's car whose evidence number matches the
                 // order; with no match the car rate of 20 applies.
-                Car carSort = customer.Cars.Where(c => c.CarEvidenceNumber == order.CarEvidenceNumber).FirstOrDefault();
+                Car orderCar = customer.Cars.Where(c => c.CarEvidenceNumber == order.CarEvidenceNumber).FirstOrDefault();
 
-                if (carSort != null && carSort.Van)
+                if (orderCar != null && orderCar.Van)
                 {
                     return 22;
                 }
