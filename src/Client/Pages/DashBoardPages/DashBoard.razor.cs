@@ -103,7 +103,7 @@ namespace AutoservisSystem.Client.Pages.DashBoardPages
                             builder.AddAttribute(30, "colspan", "7");
                             builder.OpenComponent<OrderMoreInfoes>(31);
                             builder.AddAttribute(32, "Car", actualCar);
-                            builder.AddAttribute(33, "Dashboad", true);
+                            builder.AddAttribute(33, "Dashboard", true);
                             builder.AddAttribute(34, "Collapsed", Collapsed);
                             builder.AddAttribute(35, "Order", order);
                             builder.CloseComponent();

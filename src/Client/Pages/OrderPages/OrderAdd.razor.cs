@@ -71,8 +71,7 @@ namespace AutoservisSystem.Client.Pages.OrderPages
 
         protected async Task LoadData()
         {
-            Customer[] result = await Http.GetFromJsonAsync<Customer[]>("api/Customers");
-            customers = result;
+            customers = await Http.GetFromJsonAsync<Customer[]>("api/Customers");
             StateHasChanged();
         }
 
@@ -153,9 +152,7 @@ namespace AutoservisSystem.Client.Pages.OrderPages
             {
                 // The customer just created is read back the same way, so that its id can be given
                 // to the new car.
-                var tmpCustomer = await Http.GetFromJsonAsync<Customer>("api/Customers/last");
-
-                orderOwner = tmpCustomer;
+                orderOwner = await Http.GetFromJsonAsync<Customer>("api/Customers/last");
 
                 if (await addingCar.CreateCar(orderOwner))
                     customerCar = await Http.GetFromJsonAsync<Car>("api/Cars/last");

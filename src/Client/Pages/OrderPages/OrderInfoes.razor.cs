@@ -97,7 +97,7 @@ namespace AutoservisSystem.Client.Pages.OrderPages
 
         public async Task PrintOrder(Order order)
         {
-            await IJS.InvokeVoidAsync("open", $"/OrderPrint/{order.OrderId.ToString()}/{order.CustomerId.ToString()}", "_blank");
+            await IJS.InvokeVoidAsync("open", $"/OrderPrint/{order.OrderId}/{order.CustomerId}", "_blank");
         }
 
         /// <summary>
@@ -154,7 +154,7 @@ namespace AutoservisSystem.Client.Pages.OrderPages
         /// Empty or null search text matches every order. Comparison strips diacritics on both
         /// sides, so "Novák" matches "novak" for names and task text.
         /// </summary>
-        private bool SearchingOrders(Order tmpOrder)
+        private bool SearchingOrders(Order order)
         {
             if (findOrder == null)
             {
@@ -169,13 +169,13 @@ namespace AutoservisSystem.Client.Pages.OrderPages
 
             // The plate is not upper-cased here, only the search text, so a plate stored in lower
             // case will not match.
-            if (RemoveAccents(tmpOrder.CarEvidenceNumber).Contains(RemoveAccents(findOrder.ToUpper())))
+            if (RemoveAccents(order.CarEvidenceNumber).Contains(RemoveAccents(findOrder.ToUpper())))
             {
                 return true;
             }
             // FirstOrDefault may give null; the name and task checks swallow the resulting
             // exceptions, and the surname check skips a missing customer or surname.
-            Customer currentCustomer = customers.Where(c => c.CustomerId == tmpOrder.CustomerId).FirstOrDefault();
+            Customer currentCustomer = customers.Where(c => c.CustomerId == order.CustomerId).FirstOrDefault();
 
             try
             {
@@ -188,7 +188,7 @@ namespace AutoservisSystem.Client.Pages.OrderPages
 
             try
             {
-            if (RemoveAccents(tmpOrder.Tasks.First().Description.ToUpper()).Contains(RemoveAccents(findOrder.ToUpper())))
+            if (RemoveAccents(order.Tasks.First().Description.ToUpper()).Contains(RemoveAccents(findOrder.ToUpper())))
             {
                 return true;
             }
@@ -247,7 +247,7 @@ namespace AutoservisSystem.Client.Pages.OrderPages
             {
                 // Other clients are notified only after the delete request completes and only
                 // while the hub is connected.
-                await Http.DeleteAsync($"api/Orders/{id.ToString()}");
+                await Http.DeleteAsync($"api/Orders/{id}");
                 if (IsConnected)
                         await SendMessage();
                 NavigationManager.NavigateTo("orderInfoes", forceLoad: false);

@@ -29,10 +29,10 @@ namespace AutoservisSystem.Client.Pages.OrderPages
         /// nothing.
         /// </summary>
         [Parameter]
-        public bool Dashboad { get; set; }
+        public bool Dashboard { get; set; }
 
         /// <summary>
-        /// Must be set when Dashboad is true and a task mentions STK or PREHLIADKA, because its
+        /// Must be set when Dashboard is true and a task mentions STK or PREHLIADKA, because its
         /// dates are written back to the server.
         /// </summary>
         [Parameter]
@@ -168,7 +168,7 @@ namespace AutoservisSystem.Client.Pages.OrderPages
         /// </summary>
         private async Task ChangeDone(WorkTask task)
         {
-            if (Dashboad)
+            if (Dashboard)
             {
                 //zmena stavu ukonu
                 task.Done = !task.Done;
@@ -239,13 +239,13 @@ namespace AutoservisSystem.Client.Pages.OrderPages
                 {
                     Order.Done = true;
                     // Only the date part is stored, with midnight as the time.
-                    Order.DoneDate = DateTime.Today.Date;
+                    Order.DoneDate = DateTime.Today;
 
                     await Http.PutJsonAsync("api/Orders/" + Order.OrderId, Order);
 
                     if (IsConnected)
                     {
-                        await this.SendMessage();
+                        await SendMessage();
                     }
 
                     // A forced reload leaves the closed order's view; with false below, the page
@@ -257,12 +257,12 @@ namespace AutoservisSystem.Client.Pages.OrderPages
                     Order.Done = false;
                     // Resets the done date to the smallest DateTime value, used here as "not
                     // done".
-                    Order.DoneDate = DateTime.Parse("1.1.0001");
+                    Order.DoneDate = DateTime.MinValue;
                     await Http.PutJsonAsync("api/Orders/" + Order.OrderId, Order);
 
                     if (IsConnected)
                     {
-                        await this.SendMessage();
+                        await SendMessage();
                     }
 
                     NavigationManager.NavigateTo("DashBoard", false);

@@ -130,7 +130,7 @@ namespace AutoservisSystem.Client.Pages.OrderPages
         {
             // Ids come from the dictionary keys, so one request per part follows and loading time
             // grows with the part count.
-            var loadedOrdersParts = await Http.GetFromJsonAsync<Dictionary<int, OrdersPart>>("api/OrdersParts/orderId/" + this.OrderId);
+            var loadedOrdersParts = await Http.GetFromJsonAsync<Dictionary<int, OrdersPart>>("api/OrdersParts/orderId/" + OrderId);
             var loadedParts = new List<Part>();
 
             foreach(int id in loadedOrdersParts.Keys)
