@@ -44,7 +44,6 @@ namespace AutoservisSystem.Client.Pages.CarPages
         /// detail row rendered at all.
         /// </summary>
         private Dictionary<int, bool> carMoreInfoes = new Dictionary<int, bool>();
-        private string customerName;
         private Customer[] customers;
         private Car[] cars;
         private HubConnection hubConnection;
@@ -218,8 +217,7 @@ namespace AutoservisSystem.Client.Pages.CarPages
             // Returns the first customer with a matching id; with no match, customer is null and
             // the owner cell stays blank.
             Customer customer = customers.Where(c => c.CustomerId == car.CustomerId).FirstOrDefault();
-            // Also stores the full name in customerName, which this page only writes.
-            return customerName = customer?.Name + " " + customer?.Surname;
+            return customer?.Name + " " + customer?.Surname;
         }
 
         private void ViewMoreInfoCar(Car car)

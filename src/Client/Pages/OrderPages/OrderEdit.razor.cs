@@ -201,18 +201,18 @@ namespace AutoservisSystem.Client.Pages.OrderPages
             builder.AddMarkupContent(49, "<label for=\"Description\" class=\"control-label\">Úlohy</label>");
             if (order.Tasks != null)
             {
-                // tmpTask is captured per iteration, so each button and input edits its own task
+                // workTask is captured per iteration, so each button and input edits its own task
                 // object in order.Tasks. Nothing is saved until UpdateOrder runs.
-                foreach (WorkTask tmpTask in order.Tasks)
+                foreach (WorkTask workTask in order.Tasks)
                 {
                     builder.OpenElement(50, "div");
                     builder.AddAttribute(51, "class", "input-group mb-3");
-                    if (tmpTask.Done)
+                    if (workTask.Done)
                     {
                         builder.OpenElement(52, "button");
                         builder.AddAttribute(53, "class", "btn");
                         builder.AddAttribute(54, "type", "button");
-                        builder.AddAttribute(55, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => TaskSetDone(tmpTask)));
+                        builder.AddAttribute(55, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => TaskSetDone(workTask)));
                         builder.AddMarkupContent(56, "<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"20\" height=\"20\" fill=\"currentColor\" class=\"bi bi-check-circle-fill\" viewBox=\"0 0 16 16\" style=\"color:#498205\"><path d=\"M16 8A8 8 0 1 1 0 8a8 8 0 0 1 16 0zm-3.97-3.03a.75.75 0 0 0-1.08.022L7.477 9.417 5.384 7.323a.75.75 0 0 0-1.06 1.06L6.97 11.03a.75.75 0 0 0 1.079-.02l3.992-4.99a.75.75 0 0 0-.01-1.05z\"></path></svg>");
                         builder.CloseElement();
                     }
@@ -221,17 +221,17 @@ namespace AutoservisSystem.Client.Pages.OrderPages
                         builder.OpenElement(57, "button");
                         builder.AddAttribute(58, "class", "btn");
                         builder.AddAttribute(59, "type", "button");
-                        builder.AddAttribute(60, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => TaskSetDone(tmpTask)));
+                        builder.AddAttribute(60, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => TaskSetDone(workTask)));
                         builder.AddMarkupContent(61, "<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"20\" height=\"20\" fill=\"currentColor\" class=\"bi bi-x-circle-fill\" viewBox=\"0 0 16 16\" style=\"color:#a4262c;\"><path d=\"M16 8A8 8 0 1 1 0 8a8 8 0 0 1 16 0zM5.354 4.646a.5.5 0 1 0-.708.708L7.293 8l-2.647 2.646a.5.5 0 0 0 .708.708L8 8.707l2.646 2.647a.5.5 0 0 0 .708-.708L8.707 8l2.647-2.646a.5.5 0 0 0-.708-.708L8 7.293 5.354 4.646z\"></path></svg>");
                         builder.CloseElement();
                     }
                     builder.OpenElement(62, "input");
                     builder.AddAttribute(63, "form", "Description");
                     builder.AddAttribute(64, "class", "form-control");
-                    builder.AddAttribute(65, "value", BindConverter.FormatValue(tmpTask.Description));
+                    builder.AddAttribute(65, "value", BindConverter.FormatValue(workTask.Description));
                     // Edits change the task in memory only. UpdateOrder later sends a PUT, or a
                     // POST for tasks without an id.
-                    builder.AddAttribute(66, "onchange", EventCallback.Factory.CreateBinder(this, (string value) => tmpTask.Description = value, tmpTask.Description));
+                    builder.AddAttribute(66, "onchange", EventCallback.Factory.CreateBinder(this, (string value) => workTask.Description = value, workTask.Description));
                     builder.SetUpdatesAttributeName("value");
                     builder.CloseElement();
                     builder.AddMarkupContent(67, "\n                            ");
@@ -240,7 +240,7 @@ namespace AutoservisSystem.Client.Pages.OrderPages
                     builder.OpenElement(70, "button");
                     builder.AddAttribute(71, "class", "btn btn-danger");
                     builder.AddAttribute(72, "type", "button");
-                    builder.AddAttribute(73, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => RemoveTask(tmpTask)));
+                    builder.AddAttribute(73, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => RemoveTask(workTask)));
                     builder.AddMarkupContent(74, "Odstrániť");
                     builder.CloseElement();
                     builder.CloseElement();
